@@ -19,6 +19,17 @@ namespace InflowForecast
     {
         public static bool Admin = false;
 
+        public static readonly DependencyProperty oxyForecastHeightProperty = DependencyProperty.Register("oxyForecastHeight", typeof(string), typeof(MainWindow));
+        public static readonly DependencyProperty oxyForecastHeightProperty2 = DependencyProperty.Register("oxyForecastHeight2", typeof(string), typeof(MainWindow));
+        public static readonly DependencyProperty oxyForecastHeightProperty3 = DependencyProperty.Register("oxyForecastHeight3", typeof(string), typeof(MainWindow));
+        public static readonly DependencyProperty oxyForecastHeightProperty4 = DependencyProperty.Register("oxyForecastHeight4", typeof(string), typeof(MainWindow));
+        public static readonly DependencyProperty ColorThemeProperty = DependencyProperty.Register("ColorTheme", typeof(string), typeof(MainWindow));
+
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
         public string oxyForecastHeight
         {
             get { return (string)GetValue(oxyForecastHeightProperty); }
