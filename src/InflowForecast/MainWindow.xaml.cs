@@ -311,7 +311,7 @@ namespace InflowForecast
                 int ind = 0;
                 for(int i=0; i<past.hourly.time.Count; i++)
                 {
-                   if (DateTime.Compare(past.hourly.time[i], Convert.ToDateTime(current.time))<0)
+                   if (DateTime.Compare(past.hourly.time[i], current.time)<0)
                     {
                         ind = i;
                     }                    
