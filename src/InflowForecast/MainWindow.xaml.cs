@@ -316,8 +316,7 @@ namespace InflowForecast
                         ind = i;
                     }                    
                 }
-                var bound_temp = hourly.time.Where(x=>x<bound);
-                int indBound = bound_temp.Count();
+                int indBound = hourly.time.Count(x=>x<bound);
                 this.hourly.time.RemoveRange(indBound, hourly.time.Count - indBound);
                 this.hourly.time.InsertRange(0, past.hourly.time.GetRange(0, ind));
                 this.hourly.temperature_2m.RemoveRange(indBound, hourly.temperature_2m.Count - indBound);
