@@ -223,7 +223,8 @@ namespace InflowForecast
             var BaseAddress = sbUrl.ToString();
             string output;
             int cnttrials = 0;
-            do                                       {
+            do
+            {
                 var webRequest = WebRequest.Create(BaseAddress);
 
                 using (var response = webRequest.GetResponse())
