@@ -213,7 +213,7 @@ namespace InflowForecast
         //FUNCTION TO CALL WEATHER API
         public static RootObject call_weather_forecast_neo(double loc_N, double loc_E, string path_temp, string path_humi, string path_rain, string name, DateTime now)
         {
-            RootObject respList;
+            RootObject forecast;
             StringBuilder sbUrl = new StringBuilder(1024);
             sbUrl.Append("https://api.open-meteo.com/v1/forecast?latitude=");
             sbUrl.Append(loc_N.ToString(CultureInfo.InvariantCulture));
@@ -237,9 +237,9 @@ namespace InflowForecast
             }
             while (output.Contains("error") && cnttrials < 20);
 
-            respList = JsonConvert.DeserializeObject<RootObject>(output);
-            respList.StationName = name;
-            return respList;
+            forecast = JsonConvert.DeserializeObject<RootObject>(output);
+            forecast.StationName = name;
+            return forecast;
         }
 
         //CLASS OF RESOLUTION
